@@ -1,0 +1,10 @@
+namespace MelnoLia.SiteBuilder
+{
+    public class _Imports
+    {
+        /// <summary>
+        /// The body is empty, so calling Execute has no effect.
+        /// </summary>
+        protected void Execute() {}
+    }
+}
