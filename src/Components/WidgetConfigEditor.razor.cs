@@ -202,7 +202,7 @@ public class WidgetConfigEditor : ComponentBase
                     double d =>
                         new FieldModel(kv.Key, label, FieldType.Double, ToTyped<double>(current, 0.0), null),
                     string[] arr =>
-                        new FieldModel(kv.Key, label, FieldType.Options, current?.ToString() ?? arr.FirstOrDefault() ?? string.Empty, arr),
+                        new FieldModel(kv.Key, label, FieldType.Options, (current as string) ?? arr.FirstOrDefault() ?? string.Empty, arr),
                     // string and everything else
                     _ =>
                         new FieldModel(

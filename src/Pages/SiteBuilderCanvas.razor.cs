@@ -123,7 +123,7 @@ public class SiteBuilderCanvas : ComponentBase, IAsyncDisposable
 
         builder.OpenElement(26, "button");
         builder.AddAttribute(27, "class", "sb-device-btn " + (_sitePropsOpen ? "active" : ""));
-        builder.AddAttribute(28, "title", "Site properties &amp; theme");
+        builder.AddAttribute(28, "title", "Site properties & theme");
         builder.AddAttribute(29, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _sitePropsOpen = true));
         builder.AddAttribute(30, "data-testid", "sb-site-props-toggle");
         builder.AddMarkupContent(31, "<span class=\"material-symbols-outlined\">palette</span>");
