@@ -16,6 +16,7 @@ public class WizardTests : BackendTestContext
         Assert.True(cut.Find("[data-testid=wizard-next-1]").HasAttribute("disabled"));
         cut.Find("input[data-testid=wizard-site-name]").Change("My Shop");
         cut.Find("input[data-testid=wizard-handle]").Input("  My Shop!");
+        cut.Find("input[data-testid=wizard-handle]").Change("  My Shop!");
         cut.Find("[data-type-code=PORTFOLIO]").Click();
         cut.Find("[data-testid=wizard-next-1]").Click();
 
