@@ -1,6 +1,8 @@
 using System.Text.Json;
 using MelnoLia.SiteBuilder.Models;
 using MelnoLia.SiteBuilder.Pages;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace MelnoLia.SiteBuilder.Tests;
 
@@ -174,5 +176,34 @@ public class CanvasTests : BackendTestContext
         await cut.InvokeAsync(() => cut.Instance.UndoAsync());
         await cut.InvokeAsync(() => cut.Instance.UndoAsync());
         Assert.Single(Widgets(main), w => w.ConfigJson == "{\"Title\":\"Join\"}");
+    }
+
+    [Fact]
+    public void View_toggles_set_the_classes_the_stylesheet_reads()
+    {
+        var cut = RenderCanvas(CreateSite());
+        Assert.Contains("desktop", cut.Find("[data-testid=sb-device-chrome]").ClassName);
+        cut.Find("[data-testid=device-btn-mobile]").Click();
+        Assert.Contains("mobile", cut.Find("[data-testid=sb-device-chrome]").ClassName);
+        Assert.NotNull(cut.Find(".sb-device-chrome-bar"));
+        cut.Find("[data-testid=device-btn-tablet]").Click();
+        Assert.Contains("tablet", cut.Find("[data-testid=sb-device-chrome]").ClassName);
+        Assert.Contains("active", cut.Find("[data-testid=device-btn-tablet]").ClassName);
+
+        cut.Find("[data-testid=sb-inspector-toggle]").Click();
+        Assert.Contains("collapsed", cut.Find("[data-testid=sb-config-panel]").ClassName);
+        cut.Find("[data-testid=sb-inspector-toggle]").Click();
+        Assert.DoesNotContain("collapsed", cut.Find("[data-testid=sb-config-panel]").ClassName);
+
+        cut.Find("[data-testid=sb-site-props-toggle]").Click();
+        Eventually(() => Assert.NotEmpty(JSInterop.Invocations["setSrcdoc"]));
+        var refreshes = JSInterop.Invocations["setSrcdoc"].Count;
+        cut.Find("[data-testid=ste-save-vars]").Click();
+        Eventually(() => Assert.True(JSInterop.Invocations["setSrcdoc"].Count > refreshes));
+        cut.Find("[data-testid=sb-siteprops-backdrop]").Click();
+        Assert.Empty(cut.FindAll("[data-testid=sb-siteprops-panel]"));
+
+        cut.Find("button[title='Back to sites']").Click();
+        Assert.EndsWith("/cms/admin/sites", Services.GetRequiredService<NavigationManager>().Uri);
     }
 }

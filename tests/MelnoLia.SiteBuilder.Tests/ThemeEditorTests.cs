@@ -40,6 +40,8 @@ public class ThemeEditorTests : BackendTestContext
         var siteId = CreateSite();
         var cut = Render<SiteThemeEditor>(p => p.Add(c => c.SiteId, siteId).Add(c => c.TenantTier, 2));
         cut.Find("[data-testid=tab-css]").Click();
+        // The Browse input lies over the whole drop zone, so a dropped file lands on it.
+        Assert.StartsWith("position:absolute; inset:0;", cut.Find("[data-testid=css-file-input]").GetAttribute("style"));
 
         cut.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("x", "notes.txt"));
         Assert.Equal("Only .css files are accepted.", cut.Find("[data-testid=ste-upload-msg]").TextContent);
