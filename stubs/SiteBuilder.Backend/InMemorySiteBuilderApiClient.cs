@@ -49,7 +49,7 @@ public sealed class InMemorySiteBuilderApiClient(SiteBuilderStore store) : ISite
         Run(() => store.Themes.GetValueOrDefault(siteId)!);
 
     public Task<SiteThemeDto> CreateSiteThemeAsync(CreateSiteThemeRequest req, CancellationToken ct = default) =>
-        Run(() => store.Themes[req.SiteId] = new SiteThemeDto(Guid.NewGuid(), req.SiteId, req.ThemeCode, req.ThemeVariablesJson, null, null, false));
+        Run(() => AddTheme(req.SiteId, req.ThemeCode, req.ThemeVariablesJson));
 
     public Task<SiteThemeDto> UpdateSiteThemeAsync(Guid themeId, UpdateSiteThemeRequest req, CancellationToken ct = default) =>
         Run(() => SetTheme(ThemeById(themeId) with { ThemeCode = req.ThemeCode, ThemeVariablesJson = req.ThemeVariablesJson }));
@@ -142,7 +142,7 @@ public sealed class InMemorySiteBuilderApiClient(SiteBuilderStore store) : ISite
             var variables = JsonSerializer.Serialize(manifest.Variables ?? new());
             var theme = store.Themes.TryGetValue(siteId, out var existing)
                 ? SetTheme(existing with { ThemeCode = manifest.ThemeCode, ThemeVariablesJson = variables })
-                : store.Themes[siteId] = new SiteThemeDto(Guid.NewGuid(), siteId, manifest.ThemeCode, variables, null, null, false);
+                : AddTheme(siteId, manifest.ThemeCode, variables);
 
             List<string> violations = new();
             if (css is not null)
@@ -173,14 +173,13 @@ public sealed class InMemorySiteBuilderApiClient(SiteBuilderStore store) : ISite
 
         var site = new SiteBuilderStore.Site(Guid.NewGuid(), req.SiteName.Trim(), req.Handle, req.SiteTypeCode);
         store.Sites.Add(site);
-        store.Themes[site.Id] = new SiteThemeDto(Guid.NewGuid(), site.Id, req.ThemeCode, req.ThemeVariablesJson, null, null, false);
+        AddTheme(site.Id, req.ThemeCode, req.ThemeVariablesJson);
         var page = AddPage(site.Id, req.FirstPageTitle, req.FirstPageSlug, layout);
         foreach (var seed in template.Regions)
         {
             var region = page.Regions.FirstOrDefault(r => r.Name == seed.Name);
             if (region is null) continue;
-            var tabIndex = store.Widgets.Values.Count(w => w.RegionId == region.Id);
-            AddWidget(new CreateCanvasWidgetInstanceRequest(region.Id, seed.WidgetTypeRef, "{}", tabIndex));
+            AddWidget(new CreateCanvasWidgetInstanceRequest(region.Id, seed.WidgetTypeRef, "{}", RegionWidgets(region.Id).Count));
         }
         return site.Id;
     });
@@ -316,6 +315,10 @@ public sealed class InMemorySiteBuilderApiClient(SiteBuilderStore store) : ISite
         store.Themes.Values.FirstOrDefault(t => t.Id == themeId) ?? throw new KeyNotFoundException($"Unknown theme {themeId}.");
 
     private SiteThemeDto SetTheme(SiteThemeDto theme) => store.Themes[theme.SiteId] = theme;
+
+    /// <summary>A new theme with no custom CSS, replacing any the site had.</summary>
+    private SiteThemeDto AddTheme(Guid siteId, string themeCode, string? variablesJson) =>
+        SetTheme(new SiteThemeDto(Guid.NewGuid(), siteId, themeCode, variablesJson, null, null, false));
 
     /// <summary>Sanitises the CSS, stores it with its SHA-256 hex hash and marks the theme verified.</summary>
     private (string Css, List<string> Stripped) StoreCss(SiteThemeDto theme, string css)
