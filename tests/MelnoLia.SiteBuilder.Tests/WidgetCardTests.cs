@@ -1,6 +1,7 @@
 using MelnoLia.SiteBuilder.Components;
 using MelnoLia.SiteBuilder.Components.Widgets;
 using MelnoLia.SiteBuilder.Models;
+using Microsoft.AspNetCore.Components;
 
 namespace MelnoLia.SiteBuilder.Tests;
 
@@ -8,6 +9,19 @@ public class WidgetCardTests : SiteBuilderTestContext
 {
     private static CanvasWidgetInstance Instance(string typeRef) =>
         new(Guid.NewGuid(), Guid.NewGuid(), typeRef, "{}", 0);
+
+    /// <summary>Remove, then Cancel, raises nothing; Remove, then confirm, raises OnDelete and leaves the card idle.</summary>
+    private static void DeleteAsksToConfirm(IRenderedComponent<IComponent> cut, string testIdPrefix,
+        CanvasWidgetInstance instance, Func<CanvasWidgetInstance?> deleted)
+    {
+        cut.Find($"[data-testid={testIdPrefix}-delete]").Click();
+        cut.Find("button[title=Cancel]").Click();
+        Assert.Null(deleted());
+        cut.Find($"[data-testid={testIdPrefix}-delete]").Click();
+        cut.Find($"[data-testid={testIdPrefix}-delete-confirm]").Click();
+        Assert.Same(instance, deleted());
+        Assert.NotNull(cut.Find($"[data-testid={testIdPrefix}-delete]"));
+    }
 
     [Fact]
     public void Instance_card_configures_and_deletes_only_after_confirm()
@@ -23,13 +37,7 @@ public class WidgetCardTests : SiteBuilderTestContext
         cut.Find("[data-testid=widget-card-config]").Click();
         Assert.Same(instance, configured);
 
-        cut.Find("[data-testid=widget-card-delete]").Click();
-        cut.Find("button[title=Cancel]").Click();
-        Assert.Null(deleted);
-        cut.Find("[data-testid=widget-card-delete]").Click();
-        cut.Find("[data-testid=widget-card-delete-confirm]").Click();
-        Assert.Same(instance, deleted);
-        Assert.NotNull(cut.Find("[data-testid=widget-card-delete]"));
+        DeleteAsksToConfirm(cut, "widget-card", instance, () => deleted);
     }
 
     [Fact]
@@ -58,11 +66,6 @@ public class WidgetCardTests : SiteBuilderTestContext
         cut.Find("[data-testid=preview-card-config]").Click();
         Assert.Same(instance, configured);
 
-        cut.Find("[data-testid=preview-card-delete]").Click();
-        cut.Find("button[title=Cancel]").Click();
-        Assert.Null(deleted);
-        cut.Find("[data-testid=preview-card-delete]").Click();
-        cut.Find("[data-testid=preview-card-delete-confirm]").Click();
-        Assert.Same(instance, deleted);
+        DeleteAsksToConfirm(cut, "preview-card", instance, () => deleted);
     }
 }
