@@ -36,6 +36,8 @@ public class PageSettingsPanel : ComponentBase
 
     // ─── State ────────────────────────────────────────────────────────
 
+    /// <summary>The page value the edit fields were last copied from.</summary>
+    private CanvasPageDetail? _editedPage;
     private string _title = string.Empty;
     private string _slug = string.Empty;
     private string? _seoTitle;
@@ -258,7 +260,7 @@ public class PageSettingsPanel : ComponentBase
         builder.CloseComponent();
 
         // Shown only after a save that did not throw, and only until the next save click or
-        // parameter update.
+        // new page value.
         if (_saveSuccess)
         {
             builder.AddMarkupContent(130, "<div class=\"sb-page-settings-save-success\"><span class=\"material-symbols-outlined\">check_circle</span>\n                Settings saved\n            </div>");
@@ -270,12 +272,15 @@ public class PageSettingsPanel : ComponentBase
     }
 
     /// <summary>
-    /// Copies the page into local edit fields each time parameters are set. Any re-render by the
-    /// parent therefore discards unsaved edits, including a thumbnail picked or removed here. It
-    /// also hides the success message.
+    /// Copies the page into local edit fields when a different page value arrives, such as another
+    /// page or the page as saved. A parent re-render with the same page keeps unsaved edits,
+    /// including a thumbnail picked or removed here. A new page value also hides the success
+    /// message.
     /// </summary>
     protected override void OnParametersSet()
     {
+        if (ReferenceEquals(Page, _editedPage)) return;
+        _editedPage = Page;
         _title = Page.Title;
         _slug = Page.Slug;
         _seoTitle = Page.SeoTitle;
@@ -283,8 +288,8 @@ public class PageSettingsPanel : ComponentBase
         _ogImage = Page.OgImage;
         _thumbnailAssetId = Page.ThumbnailAssetId;
         _thumbnailUrl = Page.ThumbnailUrl;
-        // This clears the saved confirmation whenever new parameters arrive, such as a different
-        // page or a parent refresh after saving.
+        // This clears the saved confirmation whenever a new page value arrives, such as a different
+        // page or the parent's copy after saving.
         _saveSuccess = false;
     }
 
@@ -348,7 +353,7 @@ public class PageSettingsPanel : ComponentBase
 
     /// <summary>
     /// Clears the thumbnail only in local state. It is persisted only when Save is clicked, and a
-    /// parameter refresh before that restores the page's thumbnail.
+    /// different page value before that restores the page's thumbnail.
     /// </summary>
     private void OnRemoveThumbnail()
     {

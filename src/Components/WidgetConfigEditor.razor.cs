@@ -238,7 +238,7 @@ public class WidgetConfigEditor : ComponentBase
             return new Dictionary<string, object?>();
         try
         {
-            var doc = JsonDocument.Parse(json);
+            using var doc = JsonDocument.Parse(json);
             var dict = new Dictionary<string, object?>();
             foreach (var prop in doc.RootElement.EnumerateObject())
             {

@@ -964,7 +964,7 @@ public class SiteBuilderCanvas : ComponentBase, IAsyncDisposable
 
     /// <summary>
     /// Values that are not GUIDs, such as the empty value of the "No pages" option, are ignored. If
-    /// the load throws, _loading stays true.
+    /// the load throws, the failure is shown and the loading overlay still clears.
     /// </summary>
     private async Task OnPageSelected(ChangeEventArgs e)
     {
@@ -972,8 +972,12 @@ public class SiteBuilderCanvas : ComponentBase, IAsyncDisposable
         {
             _loading = true;
             StateHasChanged();
-            await LoadPageAsync(pid);
-            _loading = false;
+            try { await LoadPageAsync(pid); }
+            catch (Exception ex)
+            {
+                Toast.Notify(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Page load failed", Detail = ex.Message, Duration = 5000 });
+            }
+            finally { _loading = false; }
         }
     }
 
@@ -1000,9 +1004,9 @@ public class SiteBuilderCanvas : ComponentBase, IAsyncDisposable
     }
 
     /// <summary>
-    /// Selecting a widget in the iframe cancels any pending debounced save before the inspector
-    /// switches to it. Ids that are not GUIDs, or that match no loaded widget, leave the selection
-    /// unchanged.
+    /// Selecting a widget in the iframe lets any pending debounced save finish on its own (it holds
+    /// its own values), so an edit to the next widget does not cancel it. Ids that are not GUIDs,
+    /// or that match no loaded widget, leave the selection unchanged.
     /// </summary>
     [JSInvokable]
     public async Task OnIframeSelect(string instanceId)
@@ -1014,8 +1018,6 @@ public class SiteBuilderCanvas : ComponentBase, IAsyncDisposable
                 var match = instances.FirstOrDefault(i => i.Id == id);
                 if (match is not null)
                 {
-                    _saveCts?.Cancel();
-                    _saveCts?.Dispose();
                     _saveCts = null;
                     _configWidget = match;
                     StateHasChanged();
@@ -1134,8 +1136,9 @@ public class SiteBuilderCanvas : ComponentBase, IAsyncDisposable
                     seed[key] = s;
                     break;
                 case string[] arr when arr.Length > 0:
-                    if (!string.IsNullOrEmpty(arr[0]))
-                        seed[key] = arr[0];
+                    var first = arr.FirstOrDefault(a => !string.IsNullOrEmpty(a));
+                    if (first is not null)
+                        seed[key] = first;
                     break;
                 case bool b:
                     seed[key] = b;
@@ -1309,10 +1312,9 @@ public class SiteBuilderCanvas : ComponentBase, IAsyncDisposable
         }
     }
 
+    /// <summary>Closing the inspector lets a pending debounced save finish, as selecting does.</summary>
     private void OnCloseConfigPanel()
     {
-        _saveCts?.Cancel();
-        _saveCts?.Dispose();
         _saveCts = null;
         _configWidget = null;
     }
@@ -1432,8 +1434,7 @@ public class SiteBuilderCanvas : ComponentBase, IAsyncDisposable
 
     /// <summary>
     /// Width changes are saved right away, with no delay. They still use _saveCts, so a later edit
-    /// or a selection change can cancel the request while it is in flight. An unchanged width does
-    /// nothing.
+    /// can cancel the request while it is in flight. An unchanged width does nothing.
     /// </summary>
     private async Task OnWidthChanged(int newGridW)
     {
@@ -1829,8 +1830,8 @@ public class SiteBuilderCanvas : ComponentBase, IAsyncDisposable
 
     /// <summary>
     /// Pending saves and refreshes are cancelled first, so nothing runs against the disposed
-    /// module. Errors from destroyAll are swallowed so the module and the .NET reference are still
-    /// released.
+    /// module. Errors from destroyAll, and a disconnected circuit while the module is released, are
+    /// swallowed so the module and the .NET reference are still released.
     /// </summary>
     public async ValueTask DisposeAsync()
     {
@@ -1842,7 +1843,8 @@ public class SiteBuilderCanvas : ComponentBase, IAsyncDisposable
         {
             try { await _jsModule.InvokeVoidAsync("destroyAll"); }
             catch { }
-            await _jsModule.DisposeAsync();
+            try { await _jsModule.DisposeAsync(); }
+            catch (JSDisconnectedException) { }
         }
         _dotNetRef?.Dispose();
     }

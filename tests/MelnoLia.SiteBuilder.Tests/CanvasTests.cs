@@ -3,6 +3,7 @@ using MelnoLia.SiteBuilder.Models;
 using MelnoLia.SiteBuilder.Pages;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using Radzen;
 
 namespace MelnoLia.SiteBuilder.Tests;
 
@@ -93,6 +94,19 @@ public class CanvasTests : BackendTestContext
     }
 
     [Fact]
+    public async Task Switching_to_a_page_deleted_elsewhere_shows_the_failure()
+    {
+        var siteId = CreateSite();
+        var gone = await Api.CreateCanvasPageAsync(new(siteId, "Gone", "gone"));
+        var cut = RenderCanvas(siteId);
+        await Api.DeleteCanvasPageAsync(gone.Id);
+
+        cut.Find("[data-testid=sb-page-dropdown]").Change(gone.Id.ToString());
+        Assert.Empty(cut.FindAll("[data-testid=sb-loading]"));
+        Assert.Contains(Services.GetRequiredService<NotificationService>().Messages, m => m.Summary == "Page load failed");
+    }
+
+    [Fact]
     public async Task Dropped_widget_is_selected_and_its_edits_saved()
     {
         var siteId = CreateSite();
@@ -114,15 +128,17 @@ public class CanvasTests : BackendTestContext
         Assert.Equal("Hello", cut.Find("[data-testid=sb-tab-content-panel] input").GetAttribute("value"));
 
         cut.Find("[data-testid=sb-tab-content-panel] input").Change("Typed");
+        // Another widget selected before the debounced save is sent: the edit is still saved.
+        await cut.InvokeAsync(() => cut.Instance.OnIframeSelect(Widgets(main)[1].Id.ToString()));
         cut.WaitForAssertion(() => Assert.Contains("\"Heading\":\"Typed\"", Widgets(main)[0].ConfigJson), TimeSpan.FromSeconds(3));
+        await cut.InvokeAsync(() => cut.Instance.OnIframeSelect(text.Id.ToString()));
         cut.Find("[data-testid=sb-tab-style]").Click();
         cut.Find("[data-testid=width-6]").Click();
         Assert.Equal(6, Widgets(main)[0].GridW);
         cut.Find("input[data-testid=style-padding-top]").Change("2rem");
-        cut.WaitForAssertion(() => Assert.Contains("\"paddingTop\":\"2rem\"", Widgets(main)[0].StyleJson), TimeSpan.FromSeconds(3));
-
         await cut.InvokeAsync(() => cut.Instance.OnIframeClearSelect());
         Assert.NotNull(cut.Find("[data-testid=sb-page-settings]"));
+        cut.WaitForAssertion(() => Assert.Contains("\"paddingTop\":\"2rem\"", Widgets(main)[0].StyleJson), TimeSpan.FromSeconds(3));
     }
 
     [Fact]

@@ -12,7 +12,8 @@ public class PageSettingsPanelTests : SiteBuilderTestContext
     public void Save_sends_trimmed_values_and_shows_saved()
     {
         UpdateCanvasPageRequest? saved = null;
-        var cut = Render<PageSettingsPanel>(p => p.Add(c => c.Page, Page()).Add(c => c.OnSave, r => saved = r));
+        var page = Page();
+        var cut = Render<PageSettingsPanel>(p => p.Add(c => c.Page, page).Add(c => c.OnSave, r => saved = r));
 
         Assert.Equal("two-col-50", cut.Find("[data-testid=ps-layout]").TextContent);
         Assert.Empty(cut.FindAll("[data-testid=ps-thumbnail-section]"));
@@ -20,6 +21,8 @@ public class PageSettingsPanelTests : SiteBuilderTestContext
         cut.Find("input[data-testid=ps-slug]").Change(" about-us ");
         cut.Find("input[data-testid=ps-seo-title]").Change("   ");
         cut.Find("textarea[data-testid=ps-seo-desc]").Change(" Who we are ");
+        // The parent renders again with the same page: the unsaved edits stay.
+        cut.Render(p => p.Add(c => c.Page, page));
         cut.Find("[data-testid=ps-save]").Click();
 
         Assert.Equal(new UpdateCanvasPageRequest("About us", "about-us", null, "Who we are", null, null, "/old.png"), saved);

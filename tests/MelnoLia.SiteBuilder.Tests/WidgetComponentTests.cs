@@ -23,6 +23,8 @@ public class WidgetComponentTests : BunitContext
         Assert.Contains("widget-btn-outline", Render<ButtonWidget>(p => p.Add(w => w.Variant, "outline")).Find("a").ClassName);
         Assert.Equal("/more", Render<CardWidget>(p => p.Add(w => w.LinkUrl, "/more").Add(w => w.LinkText, "More"))
             .Find("a").GetAttribute("href"));
+        Assert.Contains("background:color-mix(in srgb, tomato 13%, transparent);",
+            Render<CardWidget>(p => p.Add(w => w.AccentColor, "tomato")).Find(".widget-card div").GetAttribute("style"));
         Assert.Contains("4px dashed", Render<DividerWidget>(p => p.Add(w => w.Style, "dashed").Add(w => w.Thickness, "4"))
             .Find("hr").GetAttribute("style"));
         Assert.Equal("Fast", Render<FeaturesWidget>(p => p.Add(w => w.Items, "[{\"icon\":\"speed\",\"title\":\"Fast\"}]"))

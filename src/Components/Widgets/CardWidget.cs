@@ -22,7 +22,7 @@ public class CardWidget : ComponentBase
         if (!string.IsNullOrWhiteSpace(Icon))
         {
             builder.OpenElement(3, "div");
-            builder.AddAttribute(4, "style", "width:44px; height:44px; border-radius:10px; background:" + accent + "22; display:flex; align-items:center; justify-content:center; margin-bottom:0.75rem;");
+            builder.AddAttribute(4, "style", "width:44px; height:44px; border-radius:10px; background:color-mix(in srgb, " + accent + " 13%, transparent); display:flex; align-items:center; justify-content:center; margin-bottom:0.75rem;");
             builder.OpenElement(5, "span");
             builder.AddAttribute(6, "class", "material-symbols-outlined");
             builder.AddAttribute(7, "style", "color:" + accent + "; font-size:22px;");

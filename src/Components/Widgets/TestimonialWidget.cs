@@ -33,7 +33,7 @@ public class TestimonialWidget : ComponentBase
         }
         else
         {
-            builder.AddMarkupContent(14, "<div style=\"width:36px; height:36px; border-radius:50%; background:var(--ss-accent-500,#00BBFF)22; display:flex; align-items:center; justify-content:center; color:var(--ss-accent-500,#00BBFF);\"><span class=\"material-symbols-outlined\" style=\"font-size:18px;\">person</span></div>");
+            builder.AddMarkupContent(14, "<div style=\"width:36px; height:36px; border-radius:50%; background:color-mix(in srgb, var(--ss-accent-500,#00BBFF) 13%, transparent); display:flex; align-items:center; justify-content:center; color:var(--ss-accent-500,#00BBFF);\"><span class=\"material-symbols-outlined\" style=\"font-size:18px;\">person</span></div>");
         }
         builder.OpenElement(15, "div");
         builder.OpenElement(16, "div");
