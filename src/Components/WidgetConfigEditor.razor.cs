@@ -110,7 +110,7 @@ public class WidgetConfigEditor : ComponentBase
                 builder.OpenComponent<RadzenSwitch>(12);
                 // Bool, Int and Double fields always hold a value of that exact type because
                 // ToTyped is applied when the field is built, so these unboxing casts match.
-                builder.AddComponentParameter(13, "Value", (bool)field.CurrentValue!);
+                builder.AddComponentParameter(13, "Value", field.CurrentValue);
                 builder.AddComponentParameter(14, "ValueChanged",
                     EventCallback.Factory.Create<bool>(this, v => OnFieldChanged(field, v)));
                 builder.AddComponentParameter(15, "data-testid", $"cfg-{field.Key}-switch");
@@ -119,7 +119,7 @@ public class WidgetConfigEditor : ComponentBase
 
             case FieldType.Int:
                 builder.OpenComponent<RadzenNumeric<int>>(16);
-                builder.AddComponentParameter(17, "Value", (int)field.CurrentValue!);
+                builder.AddComponentParameter(17, "Value", field.CurrentValue);
                 builder.AddComponentParameter(18, "ValueChanged",
                     EventCallback.Factory.Create<int>(this, v => OnFieldChanged(field, v)));
                 builder.AddComponentParameter(19, "Style", "width:100%;");
@@ -129,7 +129,7 @@ public class WidgetConfigEditor : ComponentBase
 
             case FieldType.Double:
                 builder.OpenComponent<RadzenNumeric<double>>(21);
-                builder.AddComponentParameter(22, "Value", (double)field.CurrentValue!);
+                builder.AddComponentParameter(22, "Value", field.CurrentValue);
                 builder.AddComponentParameter(23, "ValueChanged",
                     EventCallback.Factory.Create<double>(this, v => OnFieldChanged(field, v)));
                 builder.AddComponentParameter(24, "Style", "width:100%;");
@@ -139,7 +139,7 @@ public class WidgetConfigEditor : ComponentBase
 
             case FieldType.Options:
                 builder.OpenComponent<RadzenDropDown<string>>(26);
-                builder.AddComponentParameter(27, "Value", (string?)field.CurrentValue);
+                builder.AddComponentParameter(27, "Value", field.CurrentValue);
                 builder.AddComponentParameter(28, "ValueChanged",
                     EventCallback.Factory.Create<string>(this, v => OnFieldChanged(field, v)));
                 builder.AddComponentParameter(29, "Data", field.Options);
@@ -150,7 +150,7 @@ public class WidgetConfigEditor : ComponentBase
 
             case FieldType.MultilineString:
                 builder.OpenComponent<RadzenTextArea>(32);
-                builder.AddComponentParameter(33, "Value", (string?)field.CurrentValue);
+                builder.AddComponentParameter(33, "Value", field.CurrentValue);
                 builder.AddComponentParameter(34, "ValueChanged",
                     EventCallback.Factory.Create<string>(this, v => OnFieldChanged(field, v)));
                 builder.AddComponentParameter(35, "Style", "width:100%; font-family: monospace; font-size: 0.82rem;");
@@ -161,7 +161,7 @@ public class WidgetConfigEditor : ComponentBase
 
             default:
                 builder.OpenComponent<RadzenTextBox>(38);
-                builder.AddComponentParameter(39, "Value", (string?)field.CurrentValue);
+                builder.AddComponentParameter(39, "Value", field.CurrentValue);
                 builder.AddComponentParameter(40, "ValueChanged",
                     EventCallback.Factory.Create<string>(this, v => OnFieldChanged(field, v)));
                 builder.AddComponentParameter(41, "Style", "width:100%;");

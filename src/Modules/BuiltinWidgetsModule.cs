@@ -1,4 +1,3 @@
-#pragma warning disable CS8618
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

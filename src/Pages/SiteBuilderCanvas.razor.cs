@@ -942,8 +942,7 @@ public class SiteBuilderCanvas : ComponentBase, IAsyncDisposable
         _bridgeReady = false;
         _selectedPageId = pageId;
         _configWidget = null;
-        var page = await Api.GetPageForCanvasAsync(pageId);
-        _page = page;
+        _page = await Api.GetPageForCanvasAsync(pageId);
         _instances.Clear();
         if (_page is null) return;
 
@@ -1127,7 +1126,7 @@ public class SiteBuilderCanvas : ComponentBase, IAsyncDisposable
         if (module?.Parameters is not { Count: > 0 })
             return "{}";
 
-        var seed = new System.Text.Json.Nodes.JsonObject();
+        var seed = new JsonObject();
         foreach (var (key, value) in module.Parameters)
         {
             switch (value)
