@@ -10,7 +10,7 @@ public sealed record BuiltinThemeDefinition(
     string Label,
     /// <summary>Short description.</summary>
     string Description,
-    /// <summary>CSS preview class for the wizard (e.g. "theme-preview-med").</summary>
+    /// <summary>CSS background of the theme's swatch in the wizard.</summary>
     string Preview,
     /// <summary>CSS variable overrides for this theme.</summary>
     Dictionary<string, string> Variables

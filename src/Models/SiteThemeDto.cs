@@ -3,7 +3,7 @@ namespace MelnoLia.SiteBuilder.Models;
 /// <summary>Per-site theme record: theme code, theme variables and custom CSS.</summary>
 /// <param name="Id">Theme record identifier.</param>
 /// <param name="SiteId">Site this theme belongs to.</param>
-/// <param name="ThemeCode">Theme code from <see cref="AvailableSiteThemes.All" />.</param>
+/// <param name="ThemeCode">Theme code from <see cref="Services.ISiteBuilderApiClient.GetBuiltinThemesAsync" />.</param>
 /// <param name="ThemeVariablesJson">Optional JSON token overrides.</param>
 /// <param name="CustomCssStoragePath">Storage path of the custom CSS.</param>
 /// <param name="CustomCssHash">Content hash for integrity checks.</param>

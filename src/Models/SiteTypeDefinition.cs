@@ -9,7 +9,7 @@ public sealed record SiteTypeDefinition(
     string Code,
     /// <summary>Human-readable display name.</summary>
     string Label,
-    /// <summary>Bootstrap Icons string (e.g. "bi-shop").</summary>
+    /// <summary>Material icon name (e.g. "storefront").</summary>
     string Icon,
     /// <summary>Short description shown in the wizard.</summary>
     string Description,

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace MelnoLia.SiteBuilder.Models;
 
 /// <summary>
-/// JSON shape of manifest.json inside a .theme pack.
+/// JSON shape of the <see cref="ThemePack.ManifestEntry"/> entry inside a theme pack.
 /// </summary>
 public sealed record ThemePackManifest(
     int Schema,
