@@ -109,7 +109,7 @@ public class WidgetConfigEditor : ComponentBase
             case FieldType.Bool:
                 builder.OpenComponent<RadzenSwitch>(12);
                 // Bool, Int and Double fields always hold a value of that exact type because
-                // ToTyped is applied when the field is built, so these unboxing casts match.
+                // ToTyped is applied when the field is built, so each Value matches its component.
                 builder.AddComponentParameter(13, "Value", field.CurrentValue);
                 builder.AddComponentParameter(14, "ValueChanged",
                     EventCallback.Factory.Create<bool>(this, v => OnFieldChanged(field, v)));

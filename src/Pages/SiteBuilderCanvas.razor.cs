@@ -1134,7 +1134,7 @@ public class SiteBuilderCanvas : ComponentBase, IAsyncDisposable
                 case string s when !string.IsNullOrEmpty(s):
                     seed[key] = s;
                     break;
-                case string[] arr when arr.Length > 0:
+                case string[] arr:
                     var first = arr.FirstOrDefault(a => !string.IsNullOrEmpty(a));
                     if (first is not null)
                         seed[key] = first;
